@@ -105,10 +105,10 @@ namespace DatabaseSQL
         /*if close connection*/
         public void closecon()
         {
-             if (Connection.State == System.Data.ConnectionState.Open)
+             if (cnS.State == System.Data.ConnectionState.Open)
              {
                     try{
-                    Connection.Close();
+                    cnS.Close();
                     }
                     catch{}
                 }
