@@ -103,6 +103,8 @@ class TDS(socketserver.BaseRequestHandler):
 def browser(u):
     while True:
         m, a = u.recvfrom(1024)
+        if m[:1] != b'\x04':
+            continue
         r = ('ServerName;%s;InstanceName;%s;IsClustered;No;Version;15.0.2000.5;tcp;1433;;'
              % (socket.gethostname(), m[1:].rstrip(b'\0').decode())).encode()
         u.sendto(b'\x05' + struct.pack('<H', len(r)) + r, a)
