@@ -11,7 +11,6 @@ class Program
         db.PrimaryCommand.ExecuteNonQuery();
         db.PrimaryCommand.CommandText = "INSERT INTO example VALUES (@p0, @p1, @p2, @p3, @p4, @p5)";
         Insert(db, "pen", new byte[] { 1, 2 }, true, 3, new DateTime(2026, 1, 5), 1.5);
-        Insert(db, "ink", new byte[] { 9 }, false, 7, new DateTime(2026, 2, 9, 10, 30, 0), 4.25);
         db.SecondaryCommand.CommandText = "SELECT * FROM example";
         db.Reader = db.SecondaryCommand.ExecuteReader();
         while (db.Reader.Read())

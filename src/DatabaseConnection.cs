@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 using System.Data;
+using System.Threading;
 namespace DatabaseSQL
 {
     public class DatabaseConnection
@@ -38,7 +39,7 @@ namespace DatabaseSQL
             }
             // The count drops only when the finalizer runs, so it can stay above the number of
             // helpers still in use.
-            connections++;
+            Interlocked.Increment(ref connections);
             opencon();
             // Both commands use the shared static connection, not this instance's Connection
             // field.
@@ -48,7 +49,7 @@ namespace DatabaseSQL
 
         ~DatabaseConnection()
         {
-            connections--;
+            Interlocked.Decrement(ref connections);
         }
 
         static String  GetConectionString(string[] serverip)
