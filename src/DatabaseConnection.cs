@@ -15,7 +15,7 @@ namespace DatabaseSQL
          /// it with the default server name. cnS below then uses the default SQL login against that
          /// server.
          /// </summary>
-         static String constr = GetConectionString(new string[]{""});
+         static String constr = GetConnectionString(new string[]{""});
         public SqlDataReader Reader;
          static SqlConnection cnS = new SqlConnection(constr);
         
@@ -33,7 +33,7 @@ namespace DatabaseSQL
         {
             if (serverip.Length != 0)
             {
-                constr = GetConectionString(serverip);
+                constr = GetConnectionString(serverip);
                 closecon();
                 cnS = new SqlConnection(constr);
             }
@@ -52,12 +52,12 @@ namespace DatabaseSQL
             Interlocked.Decrement(ref connections);
         }
 
-        static String  GetConectionString(string[] serverip)
+        static String  GetConnectionString(string[] serverip)
         {
             String servername;
             String dbname = "master";
             String username = "AppSqlUser";
-            String passward = "<password>";
+            String password = "<password>";
             String integratedSecurity = "";
             servername = @".\sqlexpress";
 
@@ -78,15 +78,15 @@ namespace DatabaseSQL
                     if (span.Length > 2)
                     {
                         username = span[1];
-                        passward = span[2];
-                        integratedSecurity = "Integrated Security=false;User ID=" + username + ";Password=" + passward;
+                        password = span[2];
+                        integratedSecurity = "Integrated Security=false;User ID=" + username + ";Password=" + password;
                     }
                 
             
             }
             else
             {
-                integratedSecurity = "Integrated Security=false;User ID=" + username + ";Password=" + passward;
+                integratedSecurity = "Integrated Security=false;User ID=" + username + ";Password=" + password;
             }
 
             // Every call rewrites the static serverip field, including the one made during type
