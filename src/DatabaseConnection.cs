@@ -95,9 +95,7 @@ namespace DatabaseSQL
             
             // For example, "srv;true" gives "Data Source= srv ;Initial Catalog=master;Integrated
             // Security=true;".
-            string conec = "Data Source= " + servername+" ;Initial Catalog=" + dbname +";"+ integratedSecurity;
-           
-            return conec;
+            return "Data Source= " + servername+" ;Initial Catalog=" + dbname +";"+ integratedSecurity;
             
         }
 
